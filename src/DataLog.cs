@@ -8,7 +8,7 @@ public class DataLog
 
     public void GeneralLog(string text)
     {
-        string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+        string folder = Path.Combine(Path.GetDirectoryName(new Uri(typeof(DataLog).Assembly.CodeBase).LocalPath), "Log");
         Directory.CreateDirectory(folder);
         string file = Path.Combine(folder, strPrefix + DateTime.Now.ToString("yyyyMMdd") + ".txt");
         File.AppendAllText(file, text + Environment.NewLine);
