@@ -90,11 +90,11 @@ public class SMSSender
                         // Only the length is checked.
                         if (Util.GetString(dr["MOBILE_NO"]).Length == 10)
                         {
+                            // The configured URL writes query separators as "~". This runs before
+                            // substitution, so a "~" in the message text stays as it is.
+                            url = url.Replace("~", "&");
                             url = url.Replace("MOBILENO", Util.GetString(dr["MOBILE_NO"]));
                             url = url.Replace("SMSTEXT", Util.GetString(dr["SMS_TEXT"]));
-                            // The configured URL writes query separators as "~". Because this runs
-                            // after substitution, a "~" in the message text also becomes "&".
-                            url = url.Replace("~", "&");
                             SendSMSNEW(url);
                             objLog.strPrefix = "Success";
                             objLog.GeneralLog("SMSID-" + Util.GetString(dr["SMS_ID"]) + "  " + DateTime.Now.ToString());
