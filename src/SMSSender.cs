@@ -29,8 +29,8 @@ public class SMSSender
         {
             string myHost = "google.com";
             System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
-            // The timeout is 10 ms; any non-success status or exception counts as offline.
-            System.Net.NetworkInformation.PingReply pingReply = ping.Send(myHost, 10);
+            // The timeout is 5 s, Ping's default; any non-success status or exception counts as offline.
+            System.Net.NetworkInformation.PingReply pingReply = ping.Send(myHost, 5000);
             internet = (pingReply.Status == System.Net.NetworkInformation.IPStatus.Success);//Request will return True if you are connected to the internet and False if you are not
         }
         catch (Exception x)
