@@ -91,10 +91,10 @@ public class SMSSender
                         if (Util.GetString(dr["MOBILE_NO"]).Length == 10)
                         {
                             // The configured URL writes query separators as "~". This runs before
-                            // substitution, so a "~" in the message text stays as it is.
+                            // substitution, and the text is escaped, so it reaches the gateway whole.
                             url = url.Replace("~", "&");
                             url = url.Replace("MOBILENO", Util.GetString(dr["MOBILE_NO"]));
-                            url = url.Replace("SMSTEXT", Util.GetString(dr["SMS_TEXT"]));
+                            url = url.Replace("SMSTEXT", Uri.EscapeDataString(Util.GetString(dr["SMS_TEXT"])));
                             SendSMSNEW(url);
                             objLog.strPrefix = "Success";
                             objLog.GeneralLog("SMSID-" + Util.GetString(dr["SMS_ID"]) + "  " + DateTime.Now.ToString());

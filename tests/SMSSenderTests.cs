@@ -72,7 +72,7 @@ public class SMSSenderTests : IDisposable
     [Fact]
     public void SendPassSendsTenDigitNumbersMarksWrongOnesAndSkipsOldRows()
     {
-        int sent = Insert("9876543210", "Hello there ~ friend", 0);
+        int sent = Insert("9876543210", "Hello there ~ friend & more + #1", 0);
         int wrong = Insert("12345", "never sent", 0);
         int old = Insert("9876543211", "six hours old", 6);
 
@@ -80,7 +80,7 @@ public class SMSSenderTests : IDisposable
 
         NameValueCollection query = Assert.Single(received);
         Assert.Equal("9876543210", query["to"]);
-        Assert.Equal("Hello there ~ friend", query["text"]);
+        Assert.Equal("Hello there ~ friend & more + #1", query["text"]);
         Assert.Equal(1, IsSend(sent));
         Assert.Equal(-1, IsSend(wrong));
         Assert.Equal(0, IsSend(old));
