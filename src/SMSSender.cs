@@ -95,7 +95,11 @@ public class SMSSender
                             url = url.Replace("~", "&");
                             url = url.Replace("MOBILENO", Util.GetString(dr["MOBILE_NO"]));
                             url = url.Replace("SMSTEXT", Uri.EscapeDataString(Util.GetString(dr["SMS_TEXT"])));
-                            SendSMSNEW(url);
+                            // A failed gateway call leaves the row at IsSend=0, so a later pass sends it again.
+                            if (SendSMSNEW(url) == "-1")
+                            {
+                                continue;
+                            }
                             objLog.strPrefix = "Success";
                             objLog.GeneralLog("SMSID-" + Util.GetString(dr["SMS_ID"]) + "  " + DateTime.Now.ToString());
                             // Sent ids build a quoted, escaped list such as '12','15' for one IN

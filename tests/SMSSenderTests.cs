@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -26,7 +27,7 @@ public class SMSSenderTests : IDisposable
     {
         gateway.Close();
     }
-    // Plays the gateway: keeps each request's query and answers with a message id.
+    // Plays the gateway: keeps each request's query and answers with a message id, or fails.
     private void Serve()
     {
         try
@@ -35,6 +36,10 @@ public class SMSSenderTests : IDisposable
             {
                 HttpListenerContext context = gateway.GetContext();
                 received.Add(context.Request.QueryString);
+                if (context.Request.QueryString["text"] == "gateway fails")
+                {
+                    context.Response.StatusCode = 500;
+                }
                 byte[] reply = Encoding.ASCII.GetBytes("42");
                 context.Response.OutputStream.Write(reply, 0, reply.Length);
                 context.Response.Close();
@@ -75,16 +80,19 @@ public class SMSSenderTests : IDisposable
         int sent = Insert("9876543210", "Hello there ~ friend & more + #1", 0);
         int wrong = Insert("12345", "never sent", 0);
         int old = Insert("9876543211", "six hours old", 6);
+        int failed = Insert("9876543212", "gateway fails", 0);
 
         new SMSSender().sendSMS();
 
-        NameValueCollection query = Assert.Single(received);
-        Assert.Equal("9876543210", query["to"]);
+        Assert.Equal(2, received.Count);
+        NameValueCollection query = received.First(q => q["to"] == "9876543210");
         Assert.Equal("Hello there ~ friend & more + #1", query["text"]);
         Assert.Equal(1, IsSend(sent));
         Assert.Equal(-1, IsSend(wrong));
         Assert.Equal(0, IsSend(old));
+        Assert.Equal(0, IsSend(failed));
         Assert.Contains("SMSID-" + sent + " ", Log("Success"));
+        Assert.DoesNotContain("SMSID-" + failed + " ", Log("Success"));
         Assert.Contains("Wrong Mobile No : 12345", Log("Failure"));
     }
 
