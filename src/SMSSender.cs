@@ -159,19 +159,21 @@ public class SMSSender
     {
         try
         {
-            WebClient client = new WebClient();
-            string outXML = "";
+            using (WebClient client = new WebClient())
+            {
+                string outXML = "";
 
-            // The body is empty; all message data travels in the URL.
-            byte[] PostItems = System.Text.Encoding.ASCII.GetBytes(outXML);
+                // The body is empty; all message data travels in the URL.
+                byte[] PostItems = System.Text.Encoding.ASCII.GetBytes(outXML);
 
-            client.Headers.Add("User-Agent: Other");
-            client.Headers.Add("Content-Type", "text/xml");
-            client.Encoding = Encoding.UTF8;
+                client.Headers.Add("User-Agent: Other");
+                client.Headers.Add("Content-Type", "text/xml");
+                client.Encoding = Encoding.UTF8;
 
-            byte[] ret = client.UploadData(Path, PostItems);
+                byte[] ret = client.UploadData(Path, PostItems);
 
-            return System.Text.Encoding.ASCII.GetString(ret);
+                return System.Text.Encoding.ASCII.GetString(ret);
+            }
         }
         catch (Exception ex)
         {
