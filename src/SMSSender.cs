@@ -178,7 +178,7 @@ public class SMSSender
         catch (Exception ex)
         {
             dl.strPrefix = "Error";
-            dl.GeneralLog(ex.Message.ToString());
+            dl.GeneralLog(ex.Message);
             return "-1";
         }
     }
@@ -192,7 +192,7 @@ public class SMSSender
         catch (Exception ex)
         {
             dl.strPrefix = "Error";
-            dl.GeneralLog(ex.Message.ToString());
+            dl.GeneralLog(ex.Message);
         }
     }
     public void UpdateSMSError(string Error_List)
@@ -205,7 +205,7 @@ public class SMSSender
         catch (Exception ex)
         {
             dl.strPrefix = "Error";
-            dl.GeneralLog(ex.Message.ToString());
+            dl.GeneralLog(ex.Message);
         }
     }
 
