@@ -69,8 +69,7 @@ public class SMSSender
         // Picks unsent rows whose hour part of the age is at most 5, so a row 5h59m old is picked
         // and one 6h00m old is not.
         string Sql = "select SMS_ID,MOBILE_NO,SMS_TEXT from sms where IsSend=0  and hour(timediff(now(),EntDate))<=5 ";
-        DataTable dtSms = db.GetDataTable(Sql);
-        return dtSms;
+        return db.GetDataTable(Sql);
     }
     public void sendSMS()
     {
