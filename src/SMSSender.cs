@@ -115,8 +115,8 @@ public class SMSSender
                         else
                         {
                             // Rejected numbers are marked -1 at once, row by row, not batched.
-                            string delSql = "update sms set IsSend=-1 where SMS_ID='" + MySqlHelper.EscapeString(Util.GetString(dr["SMS_ID"])) + "' ";
-                            db.ExecuteDML(delSql);
+                            string failSql = "update sms set IsSend=-1 where SMS_ID='" + MySqlHelper.EscapeString(Util.GetString(dr["SMS_ID"])) + "' ";
+                            db.ExecuteDML(failSql);
                             objLog.strPrefix = "Failure";
                             objLog.GeneralLog("Wrong Mobile No : " + Util.GetString(dr["MOBILE_NO"]));
                         }
